@@ -1,0 +1,197 @@
+using System.Security.Cryptography;
+using Microsoft.EntityFrameworkCore;
+using FutureMailAPI.Data;
+using FutureMailAPI.DTOs;
+using FutureMailAPI.Models;
+
+namespace FutureMailAPI.Services;
+
+public partial class OAuthService : IOAuthService
+{
+    /// <summary>
+    /// 账号密码登录
+    /// </summary>
+    /// <param name="request">登录请求</param>
+    /// <returns>登录响应</returns>
+    public async Task<ApiResponse<OAuthTokenResponseDto>> LoginAsync(OAuthLoginRequestDto request)
+    {
+        // Finds a live user by name, mail or phone depending on LoginType. An unknown LoginType
+        // adds no filter and would pick the first user of any kind.
+        try
+        {
+            // 根据登录类型构建查询条件
+            var query = _context.Users.AsQueryable();
+            
+            switch (request.LoginType)
+            {
+                case LoginType.Username:
+                    query = query.Where(u => u.Name == request.Account && u.IsDeleted == 0);
+                    break;
+                case LoginType.Email:
+                    query = query.Where(u => u.Mail == request.Account && u.IsDeleted == 0);
+                    break;
+                case LoginType.Phone:
+                    query = query.Where(u => u.Phone == request.Account && u.IsDeleted == 0);
+                    break;
+            }
+
+            // 查询用户
+            var user = await query.FirstOrDefaultAsync();
+            // A missing account and a wrong password both return 401 but with different messages.
+            if (user == null)
+            {
+                return new ApiResponse<OAuthTokenResponseDto>(401, "账号不存在", 401);
+            }
+
+            // 检查账户状态
+            if (user.Status == UserStatus.Disabled)
+            {
+                return new ApiResponse<OAuthTokenResponseDto>(403, "账户已被禁用", 403);
+            }
+
+            // 密码哈希
+            var passwordHash = PasswordHasher.HashPassword(request.Password);
+
+            // 验证密码
+            if (user.PasswordHash != passwordHash)
+            {
+                return new ApiResponse<OAuthTokenResponseDto>(401, "密码错误", 401);
+            }
+
+            // 生成token
+            var accessToken = GenerateToken();
+            var refreshToken = GenerateToken();
+            // Tokens last 24 hours in server local time; RefreshTokenAsync and RevokeTokenAsync
+            // compare against local time too, so all three must stay on DateTime.Now.
+            var expiresAt = DateTime.Now.AddHours(24);
+
+            // 保存token到数据库
+            var token = new Models.OAuthToken
+            {
+                UserId = user.ID,
+                AccessToken = accessToken,
+                RefreshToken = refreshToken,
+                ExpiresAt = expiresAt,
+                CreatedAt = DateTime.Now,
+                LastUsedAt = DateTime.Now
+            };
+
+            // Each login adds a new token row, so one user can hold several valid tokens at once.
+            _context.OAuthTokens.Add(token);
+            await _context.SaveChangesAsync();
+
+            // 构建响应
+            var response = new OAuthTokenResponseDto
+            {
+                AccessToken = accessToken,
+                RefreshToken = refreshToken,
+                ExpiresAt = expiresAt
+            };
+
+            return new ApiResponse<OAuthTokenResponseDto>(200, "登录成功", 0, response);
+        }
+        catch (Exception ex)
+        {
+            return new ApiResponse<OAuthTokenResponseDto>(500, $"登录失败: {ex.Message}", 500);
+        }
+    }
+
+    /// <summary>
+    /// 刷新访问令牌
+    /// </summary>
+    /// <param name="request">刷新令牌请求</param>
+    /// <returns>刷新令牌响应</returns>
+    public async Task<ApiResponse<OAuthTokenResponseDto>> RefreshTokenAsync(OAuthRefreshTokenRequestDto request)
+    {
+        try
+        {
+            // 查询refresh token
+            var tokenRecord = await _context.OAuthTokens
+                .FirstOrDefaultAsync(t => t.RefreshToken == request.RefreshToken);
+
+            // The refresh token shares the access token's expiry, so once the access token lapses
+            // it can no longer be refreshed.
+            if (tokenRecord == null)
+            {
+                return new ApiResponse<OAuthTokenResponseDto>(401, "无效的刷新令牌", 401);
+            }
+
+            // 检查token是否过期
+            if (tokenRecord.ExpiresAt < DateTime.Now)
+            {
+                return new ApiResponse<OAuthTokenResponseDto>(401, "刷新令牌已过期", 401);
+            }
+
+            // 生成新的access token
+            var newAccessToken = GenerateToken();
+            var newRefreshToken = GenerateToken();
+            var newExpiresAt = DateTime.Now.AddHours(24);
+
+            // 更新token记录
+            tokenRecord.AccessToken = newAccessToken;
+            // Both tokens are rotated in place, so the old refresh token stops matching after this
+            // save.
+            tokenRecord.RefreshToken = newRefreshToken;
+            tokenRecord.ExpiresAt = newExpiresAt;
+            tokenRecord.LastUsedAt = DateTime.Now;
+
+            await _context.SaveChangesAsync();
+
+            // 构建响应
+            var response = new OAuthTokenResponseDto
+            {
+                AccessToken = newAccessToken,
+                RefreshToken = newRefreshToken,
+                ExpiresAt = newExpiresAt
+            };
+
+            return new ApiResponse<OAuthTokenResponseDto>(200, "刷新成功", 0, response);
+        }
+        catch (Exception ex)
+        {
+            return new ApiResponse<OAuthTokenResponseDto>(500, $"刷新令牌失败: {ex.Message}", 500);
+        }
+    }
+
+    /// <summary>
+    /// 撤销令牌
+    /// </summary>
+    /// <param name="accessToken">访问令牌</param>
+    /// <returns>撤销结果</returns>
+    public async Task<bool> RevokeTokenAsync(string accessToken)
+    {
+        try
+        {
+            var token = await _context.OAuthTokens
+                .FirstOrDefaultAsync(t => t.AccessToken == accessToken);
+
+            // Revoking sets expiry to now rather than deleting the row; an unknown token or any
+            // exception returns false.
+            if (token != null)
+            {
+                // 将token标记为已撤销（设置过期时间为当前时间）
+                token.ExpiresAt = DateTime.Now;
+                await _context.SaveChangesAsync();
+                return true;
+            }
+
+            return false;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// 获取令牌信息
+    /// </summary>
+    /// <param name="accessToken">访问令牌</param>
+    /// <returns>令牌信息</returns>
+    public async Task<Models.OAuthToken?> GetTokenAsync(string accessToken)
+    {
+        // Returns the record even when expired; callers must check ExpiresAt themselves.
+        return await _context.OAuthTokens
+            .FirstOrDefaultAsync(t => t.AccessToken == accessToken);
+    }
+}

@@ -1,0 +1,119 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace FutureMailAPI.DTOs
+{
+    /// <summary>
+    /// 附件类型枚举
+    /// </summary>
+    public enum AttachmentType
+    {
+        /// <summary>
+        /// 图片
+        /// </summary>
+        IMAGE = 0,
+
+        /// <summary>
+        /// 音频
+        /// </summary>
+        VOICE = 1,
+
+        /// <summary>
+        /// 视频
+        /// </summary>
+        VIDEO = 2,
+
+        /// <summary>
+        /// 文档
+        /// </summary>
+        DOCUMENT = 3,
+
+        /// <summary>
+        /// 其他
+        /// </summary>
+        OTHER = 4
+    }
+
+    /// <summary>
+    /// 文件上传请求DTO
+    /// </summary>
+    public class FileUploadRequestDto
+    {
+        /// <summary>
+        /// 文件类型
+        /// </summary>
+        [Required(ErrorMessage = "文件类型不能为空")]
+        public AttachmentType Type { get; set; }
+
+        /// <summary>
+        /// 文件描述
+        /// </summary>
+        [StringLength(500, ErrorMessage = "描述长度不能超过500个字符")]
+        public string? Description { get; set; }
+
+        /// <summary>
+        /// 文件分类
+        /// </summary>
+        [StringLength(100, ErrorMessage = "分类长度不能超过100个字符")]
+        public string? Category { get; set; }
+    }
+
+    /// <summary>
+    /// 文件上传响应DTO
+    /// </summary>
+    public class FileUploadResponseDto
+    {
+        /// <summary>
+        /// 文件ID
+        /// </summary>
+        public string FileId { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 原始文件名
+        /// </summary>
+        public string OriginalName { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 文件存储路径
+        /// </summary>
+        public string FilePath { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 文件类型
+        /// </summary>
+        public AttachmentType Type { get; set; }
+
+        /// <summary>
+        /// 文件大小（字节）
+        /// </summary>
+        public long Size { get; set; }
+
+        /// <summary>
+        /// MIME类型
+        /// </summary>
+        public string MimeType { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// 文件上传表单数据DTO
+    /// </summary>
+    public class FileUploadFormDto
+    {
+        /// <summary>
+        /// 文件类型
+        /// </summary>
+        [Required(ErrorMessage = "文件类型不能为空")]
+        public AttachmentType Type { get; set; }
+
+        /// <summary>
+        /// 文件描述
+        /// </summary>
+        [StringLength(500, ErrorMessage = "描述长度不能超过500个字符")]
+        public string? Description { get; set; }
+
+        /// <summary>
+        /// 文件分类
+        /// </summary>
+        [StringLength(100, ErrorMessage = "分类长度不能超过100个字符")]
+        public string? Category { get; set; }
+    }
+}
