@@ -32,7 +32,7 @@ namespace FutureMailAPI.Controllers
         [HttpPost("writing-assistant")]
         public async Task<IActionResult> WritingAssistant([FromBody] WritingAssistantRequestDto request)
         {
-            var result = await _aiAssistantService.WritingAssistantAsync(request);
+            var result = await _aiAssistantService.GetWritingAssistanceAsync(request);
             return Success(result);
         }
 
@@ -42,7 +42,7 @@ namespace FutureMailAPI.Controllers
         [HttpPost("sentiment-analysis")]
         public async Task<IActionResult> SentimentAnalysis([FromBody] SentimentAnalysisRequestDto request)
         {
-            var result = await _aiAssistantService.SentimentAnalysisAsync(request);
+            var result = await _aiAssistantService.AnalyzeSentimentAsync(request);
             return Success(result);
         }
 

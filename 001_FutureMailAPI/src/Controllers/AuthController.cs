@@ -65,7 +65,7 @@ namespace FutureMailAPI.Controllers
         [AllowAnonymous]
         public async Task<IActionResult> GetToken([FromBody] OAuthLoginRequestDto request)
         {
-            var result = await _oauthService.GetTokenAsync(request);
+            var result = await _oauthService.LoginAsync(request);
             return Success(result);
         }
 

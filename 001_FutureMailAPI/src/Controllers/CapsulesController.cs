@@ -28,7 +28,7 @@ namespace FutureMailAPI.Controllers
         public async Task<IActionResult> GetCapsules()
         {
             var userId = GetCurrentUserId();
-            var capsules = await _timeCapsuleService.GetCapsulesAsync(userId);
+            var capsules = await _timeCapsuleService.GetTimeCapsulesAsync(userId, new TimeCapsuleListQueryDto());
             return Success(capsules);
         }
 
@@ -41,11 +41,11 @@ namespace FutureMailAPI.Controllers
             var userId = GetCurrentUserId();
             // The service receives both the user id and the capsule id, so ownership of the
             // capsule is decided there.
-            var result = await _timeCapsuleService.UpdateCapsuleStyleAsync(userId, capsuleId, updateDto);
+            var result = await _timeCapsuleService.UpdateTimeCapsuleStyleAsync(userId, capsuleId, updateDto);
             
-            // A false result covers every failure the service reports, and all of them map to one
+            // A failed result covers every failure the service reports, and all of them map to one
             // generic bad request.
-            if (!result)
+            if (!result.Success)
                 return BadRequestResponse("更新时间胶囊样式失败");
             
             return Success(result);

@@ -34,7 +34,7 @@ namespace FutureMailAPI.Controllers
             if (request.File == null)
                 return BadRequestResponse("请选择要上传的文件");
 
-            var result = await _fileUploadService.UploadAttachmentAsync(request.File, userId);
+            var result = await _fileUploadService.UploadFileAsync(request.File, userId, request);
             return Success(result);
         }
 
@@ -50,7 +50,11 @@ namespace FutureMailAPI.Controllers
             if (request.File == null)
                 return BadRequestResponse("请选择要上传的头像文件");
 
-            var result = await _fileUploadService.UploadAvatarAsync(request.File, userId);
+            // 头像只允许图片类型
+            request.Type = AttachmentType.IMAGE;
+            request.Category = "avatar";
+
+            var result = await _fileUploadService.UploadFileAsync(request.File, userId, request);
             return Success(result);
         }
 
@@ -63,9 +67,9 @@ namespace FutureMailAPI.Controllers
             var userId = GetCurrentUserId();
             var result = await _fileUploadService.DeleteFileAsync(fileId, userId);
             
-            // False is not broken down, so a missing file and a file owned by another user give
+            // A failed result is not broken down, so a missing file and a file owned by another user give
             // the same response.
-            if (!result)
+            if (!result.Success)
                 return BadRequestResponse("删除文件失败，文件不存在或无权限");
             
             return Success(result);
@@ -80,9 +84,9 @@ namespace FutureMailAPI.Controllers
             var userId = GetCurrentUserId();
             var file = await _fileUploadService.GetFileAsync(fileId, userId);
             
-            // Null covers both a missing file and one the caller may not see; both return not
+            // A failed result covers both a missing file and one the caller may not see; both return not
             // found with one message.
-            if (file == null)
+            if (!file.Success)
                 return NotFoundResponse("文件不存在或无权限访问");
             
             return Success(file);

@@ -25,13 +25,13 @@ public partial class OAuthService : IOAuthService
             switch (request.LoginType)
             {
                 case LoginType.Username:
-                    query = query.Where(u => u.Name == request.Account && u.IsDeleted == 0);
+                    query = query.Where(u => u.Username == request.Username && u.IsDeleted == 0);
                     break;
                 case LoginType.Email:
-                    query = query.Where(u => u.Mail == request.Account && u.IsDeleted == 0);
+                    query = query.Where(u => u.Email == request.Username && u.IsDeleted == 0);
                     break;
                 case LoginType.Phone:
-                    query = query.Where(u => u.Phone == request.Account && u.IsDeleted == 0);
+                    query = query.Where(u => u.Phone == request.Username && u.IsDeleted == 0);
                     break;
             }
 
@@ -49,8 +49,8 @@ public partial class OAuthService : IOAuthService
                 return new ApiResponse<OAuthTokenResponseDto>(403, "账户已被禁用", 403);
             }
 
-            // 密码哈希
-            var passwordHash = PasswordHasher.HashPassword(request.Password);
+            // 密码哈希（用该用户的盐）
+            var passwordHash = _passwordHelper.HashPassword(request.Password, user.Salt);
 
             // 验证密码
             if (user.PasswordHash != passwordHash)
@@ -59,8 +59,8 @@ public partial class OAuthService : IOAuthService
             }
 
             // 生成token
-            var accessToken = GenerateToken();
-            var refreshToken = GenerateToken();
+            var accessToken = GenerateToken(user.Id);
+            var refreshToken = GenerateToken(user.Id);
             // Tokens last 24 hours in server local time; RefreshTokenAsync and RevokeTokenAsync
             // compare against local time too, so all three must stay on DateTime.Now.
             var expiresAt = DateTime.Now.AddHours(24);
@@ -68,7 +68,7 @@ public partial class OAuthService : IOAuthService
             // 保存token到数据库
             var token = new Models.OAuthToken
             {
-                UserId = user.ID,
+                UserId = user.Id,
                 AccessToken = accessToken,
                 RefreshToken = refreshToken,
                 ExpiresAt = expiresAt,
@@ -123,8 +123,8 @@ public partial class OAuthService : IOAuthService
             }
 
             // 生成新的access token
-            var newAccessToken = GenerateToken();
-            var newRefreshToken = GenerateToken();
+            var newAccessToken = GenerateToken(tokenRecord.UserId);
+            var newRefreshToken = GenerateToken(tokenRecord.UserId);
             var newExpiresAt = DateTime.Now.AddHours(24);
 
             // 更新token记录

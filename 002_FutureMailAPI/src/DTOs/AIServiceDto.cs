@@ -125,3 +125,35 @@ public class FuturePredictionRequestDto
     [Range(1, 365, ErrorMessage = "预测天数必须在1-365之间")]
     public int DaysAhead { get; set; } = 30;
 }
+
+/// <summary>
+/// 写作助手响应DTO
+/// </summary>
+public class WritingAssistantResponseDto
+{
+    public string Content { get; set; } = string.Empty;
+
+    public List<string> Suggestions { get; set; } = new();
+
+    /// <summary>
+    /// 预计写作时间（分钟）
+    /// </summary>
+    public int EstimatedTime { get; set; }
+}
+
+/// <summary>
+/// 未来预测响应DTO
+/// </summary>
+public class FuturePredictionResponseDto
+{
+    public string Prediction { get; set; } = string.Empty;
+
+    /// <summary>
+    /// 置信度 (0-1)
+    /// </summary>
+    public double Confidence { get; set; }
+
+    public List<string> Factors { get; set; } = new();
+
+    public List<string> Suggestions { get; set; } = new();
+}

@@ -318,4 +318,27 @@ namespace FutureMailAPI.DTOs
         [Required(ErrorMessage = "投递时间是必填项")]
         public DateTime DeliveryTime { get; set; }
     }
+
+    /// <summary>
+    /// 附件DTO
+    /// </summary>
+    public class AttachmentDto
+    {
+        public string Id { get; set; } = string.Empty;
+        public string Type { get; set; } = string.Empty;
+        public string Url { get; set; } = string.Empty;
+        public long Size { get; set; }
+    }
+
+    /// <summary>
+    /// 发送到未来响应DTO
+    /// </summary>
+    public class SendToFutureResponseDto
+    {
+        public int MailId { get; set; }
+        public string Title { get; set; } = string.Empty;
+        public DateTime DeliveryTime { get; set; }
+        public string Status { get; set; } = string.Empty;
+        public DateTime SentAt { get; set; }
+    }
 }

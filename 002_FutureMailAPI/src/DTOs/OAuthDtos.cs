@@ -35,6 +35,11 @@ namespace FutureMailAPI.DTOs
         /// 授权范围
         /// </summary>
         public string? Scope { get; set; }
+
+        /// <summary>
+        /// 登录方式（默认按用户名）
+        /// </summary>
+        public LoginType LoginType { get; set; } = LoginType.Username;
     }
 
     /// <summary>
@@ -59,5 +64,25 @@ namespace FutureMailAPI.DTOs
         /// </summary>
         [Required(ErrorMessage = "客户端密钥是必填项")]
         public string ClientSecret { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// OAuth令牌响应DTO
+    /// </summary>
+    public class OAuthTokenResponseDto
+    {
+        public string AccessToken { get; set; } = string.Empty;
+        public string RefreshToken { get; set; } = string.Empty;
+        public DateTime ExpiresAt { get; set; }
+    }
+
+    /// <summary>
+    /// 登录方式：Username 字段按用户名、邮箱或手机号查找
+    /// </summary>
+    public enum LoginType
+    {
+        Username = 0,
+        Email = 1,
+        Phone = 2
     }
 }

@@ -3,32 +3,6 @@ using System.ComponentModel.DataAnnotations;
 namespace FutureMailAPI.DTOs
 {
     /// <summary>
-    /// 统计数据响应DTO
-    /// </summary>
-    public class StatisticsResponseDto
-    {
-        /// <summary>
-        /// 发送的邮件数量
-        /// </summary>
-        public int SentCount { get; set; }
-
-        /// <summary>
-        /// 收到的邮件数量
-        /// </summary>
-        public int ReceivedCount { get; set; }
-
-        /// <summary>
-        /// 待投递的邮件数量
-        /// </summary>
-        public int PendingCount { get; set; }
-
-        /// <summary>
-        /// 已开启的邮件数量
-        /// </summary>
-        public int OpenedCount { get; set; }
-    }
-
-    /// <summary>
     /// 时间线项目DTO
     /// </summary>
     public class TimelineItemDto
@@ -103,74 +77,6 @@ namespace FutureMailAPI.DTOs
         /// 结束日期
         /// </summary>
         public DateTime? EndDate { get; set; }
-    }
-
-    /// <summary>
-    /// 时间线响应DTO
-    /// </summary>
-    public class TimelineResponseDto
-    {
-        /// <summary>
-        /// 时间线事件列表
-        /// </summary>
-        public List<TimelineItemDto> Events { get; set; } = new List<TimelineItemDto>();
-
-        /// <summary>
-        /// 总数
-        /// </summary>
-        public int Total { get; set; }
-    }
-
-    /// <summary>
-    /// 订阅信息响应DTO
-    /// </summary>
-    public class SubscriptionResponseDto
-    {
-        /// <summary>
-        /// 订阅计划类型
-        /// </summary>
-        public SubscriptionPlan Plan { get; set; } = SubscriptionPlan.FREE;
-
-        /// <summary>
-        /// 用户ID
-        /// </summary>
-        public int UserId { get; set; }
-    }
-
-    /// <summary>
-    /// 用户资料响应DTO
-    /// </summary>
-    public class UserProfileResponseDto
-    {
-        /// <summary>
-        /// 用户ID
-        /// </summary>
-        public int Id { get; set; }
-
-        /// <summary>
-        /// 用户名
-        /// </summary>
-        public string Username { get; set; } = string.Empty;
-
-        /// <summary>
-        /// 邮箱地址
-        /// </summary>
-        public string Email { get; set; } = string.Empty;
-
-        /// <summary>
-        /// 头像文件ID
-        /// </summary>
-        public string? Avatar { get; set; }
-
-        /// <summary>
-        /// 订阅计划类型
-        /// </summary>
-        public SubscriptionPlan Plan { get; set; }
-
-        /// <summary>
-        /// 注册时间
-        /// </summary>
-        public DateTime CreatedAt { get; set; }
     }
 
     /// <summary>

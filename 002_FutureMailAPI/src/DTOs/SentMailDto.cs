@@ -387,3 +387,28 @@ public class ReceivedMailResponseDto
     /// </summary>
     public string? Theme { get; set; }
 }
+
+/// <summary>
+/// 邮件状态；4 为已撤销
+/// </summary>
+public enum MailStatusEnum
+{
+    DRAFT = 0,
+    PENDING = 1,
+    DELIVERING = 2,
+    DELIVERED = 3
+}
+
+/// <summary>
+/// 邮件列表查询DTO
+/// </summary>
+public class MailListQueryDto
+{
+    public int PageIndex { get; set; } = 1;
+    public int PageSize { get; set; } = 10;
+    public int? Status { get; set; }
+    public int? RecipientType { get; set; }
+    public string? Keyword { get; set; }
+    public DateTime? StartDate { get; set; }
+    public DateTime? EndDate { get; set; }
+}

@@ -111,4 +111,29 @@ namespace FutureMailAPI.DTOs
         /// </summary>
         public int Received { get; set; }
     }
+
+    /// <summary>
+    /// 时间线事件DTO
+    /// </summary>
+    public class TimelineEventDto
+    {
+        public TimelineEventType Type { get; set; }
+        public int MailId { get; set; }
+        public string Title { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 时间（HH:mm）
+        /// </summary>
+        public string Time { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 对方用户
+        /// </summary>
+        public UserInfoDto WithUser { get; set; } = new();
+
+        /// <summary>
+        /// 情绪（积极、消极、中性）
+        /// </summary>
+        public string Emotion { get; set; } = string.Empty;
+    }
 }

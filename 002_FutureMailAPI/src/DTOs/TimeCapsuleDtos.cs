@@ -316,4 +316,20 @@ namespace FutureMailAPI.DTOs
         /// </summary>
         public double Z { get; set; }
     }
+
+    /// <summary>
+    /// 时间胶囊列表查询DTO
+    /// </summary>
+    public class TimeCapsuleListQueryDto
+    {
+        public int PageIndex { get; set; } = 1;
+        public int PageSize { get; set; } = 10;
+        public int? Status { get; set; }
+        public int? Type { get; set; }
+
+        /// <summary>
+        /// 仅 false 时排除投递时间已过的胶囊
+        /// </summary>
+        public bool? IncludeExpired { get; set; }
+    }
 }

@@ -70,12 +70,17 @@ namespace FutureMailAPI.DTOs
         /// <summary>
         /// 原始文件名
         /// </summary>
-        public string OriginalName { get; set; } = string.Empty;
+        public string FileName { get; set; } = string.Empty;
 
         /// <summary>
-        /// 文件存储路径
+        /// 文件访问URL
         /// </summary>
-        public string FilePath { get; set; } = string.Empty;
+        public string FileUrl { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 缩略图URL（仅图片）
+        /// </summary>
+        public string ThumbnailUrl { get; set; } = string.Empty;
 
         /// <summary>
         /// 文件类型
@@ -85,12 +90,17 @@ namespace FutureMailAPI.DTOs
         /// <summary>
         /// 文件大小（字节）
         /// </summary>
-        public long Size { get; set; }
+        public long FileSize { get; set; }
 
         /// <summary>
         /// MIME类型
         /// </summary>
-        public string MimeType { get; set; } = string.Empty;
+        public string ContentType { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 上传时间
+        /// </summary>
+        public DateTime UploadedAt { get; set; }
     }
 
     /// <summary>

@@ -135,4 +135,49 @@ namespace FutureMailAPI.DTOs
         /// </summary>
         public SubscriptionResponseDto Subscription { get; set; } = new();
     }
+
+    /// <summary>
+    /// 用户响应DTO（不含密码哈希、盐和刷新令牌）
+    /// </summary>
+    public class UserResponseDto
+    {
+        public int Id { get; set; }
+        public string Username { get; set; } = string.Empty;
+        public string Email { get; set; } = string.Empty;
+        public string? Nickname { get; set; }
+        public string? Avatar { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public DateTime? LastLoginAt { get; set; }
+    }
+
+    /// <summary>
+    /// 认证响应DTO
+    /// </summary>
+    public class AuthResponseDto
+    {
+        public UserResponseDto User { get; set; } = new();
+
+        /// <summary>
+        /// JWT访问令牌
+        /// </summary>
+        public string Token { get; set; } = string.Empty;
+
+        public string RefreshToken { get; set; } = string.Empty;
+
+        /// <summary>
+        /// 有效期（秒）
+        /// </summary>
+        public int ExpiresIn { get; set; }
+    }
+
+    /// <summary>
+    /// 用户简要信息DTO
+    /// </summary>
+    public class UserInfoDto
+    {
+        public int UserId { get; set; }
+        public string Username { get; set; } = string.Empty;
+        public string? Avatar { get; set; }
+        public string? Email { get; set; }
+    }
 }

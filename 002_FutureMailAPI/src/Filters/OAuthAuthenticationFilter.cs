@@ -94,13 +94,14 @@ namespace FutureMailAPI.Filters
                 var tokenType = principal.FindFirst("token_type")?.Value;
                 _logger.LogInformation("令牌类型: {TokenType}", tokenType ?? "普通用户令牌");
 
-                // App tokens must also still be on record with the OAuth service. A valid
-                // signature alone is not enough once GetTokenAsync stops returning the token.
+                // App tokens must also still be on record with the OAuth service and not past the
+                // record's ExpiresAt (revoking sets it to now). A valid signature alone is not
+                // enough.
                 if (tokenType == "oauth")
                 {
                     // 验证OAuth令牌是否仍然有效
                     var oauthToken = await _oauthService.GetTokenAsync(token);
-                    if (oauthToken == null)
+                    if (oauthToken == null || oauthToken.ExpiresAt <= DateTime.Now)
                     {
                         _logger.LogWarning("OAuth令牌不存在或已过期");
                         context.Result = new UnauthorizedObjectResult(new { message = "OAuth令牌不存在或已过期" });

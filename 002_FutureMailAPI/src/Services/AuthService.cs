@@ -52,6 +52,7 @@ namespace FutureMailAPI.Services
 
             // 更新最后登录时间
             userDto.LastLoginAt = DateTime.UtcNow;
+            user.LastLoginAt = userDto.LastLoginAt;
             
             // 生成JWT token
             var token = GenerateJwtToken(user);
@@ -104,6 +105,22 @@ namespace FutureMailAPI.Services
             };
 
             return await LoginAsync(loginDto);
+        }
+
+        public async Task<ApiResponse<bool>> LogoutAsync(int userId)
+        {
+            var user = await _context.Users.FindAsync(userId);
+            if (user == null)
+            {
+                return ApiResponse<bool>.ErrorResult("用户不存在");
+            }
+
+            // 清除刷新令牌
+            user.RefreshToken = null;
+            user.RefreshTokenExpiryTime = null;
+            await _context.SaveChangesAsync();
+
+            return ApiResponse<bool>.SuccessResult(true, "登出成功");
         }
 
         private string GenerateJwtToken(User user)

@@ -26,5 +26,12 @@ namespace FutureMailAPI.Services
         /// <param name="registerDto">注册数据</param>
         /// <returns>认证响应</returns>
         Task<ApiResponse<AuthResponseDto>> RegisterAsync(UserRegisterDto registerDto);
+
+        /// <summary>
+        /// 用户登出：清除刷新令牌
+        /// </summary>
+        /// <param name="userId">用户ID</param>
+        /// <returns>登出结果</returns>
+        Task<ApiResponse<bool>> LogoutAsync(int userId);
     }
 }

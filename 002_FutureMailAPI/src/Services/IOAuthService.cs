@@ -28,4 +28,9 @@ public interface IOAuthService
     /// Xác thực access token và lấy thông tin user
     /// </summary>
     Task<OAuthToken?> GetTokenAsync(string accessToken);
+
+    /// <summary>
+    /// 获取用户信息，用户不存在时为 null
+    /// </summary>
+    Task<UserResponseDto?> GetUserByIdAsync(int userId);
 }

@@ -953,11 +953,12 @@ namespace FutureMailAPI.Services
             // SentAt-ordered lists.
             mail.SentAt = DateTime.UtcNow; // 更新为设置时间
 
-            // The mail update is saved before the capsule is added. The two saves are separate, as
-            // in CreateMailAsync.
+            // The mail update is saved before the capsule is written. The two saves are separate,
+            // as in CreateMailAsync.
             await _context.SaveChangesAsync();
 
-            // 创建时间胶囊
+            // 创建时间胶囊；草稿已有胶囊时（一封邮件至多一个），由它取新胶囊的值
+            var existingCapsule = await _context.TimeCapsules.FirstOrDefaultAsync(tc => tc.SentMailId == mail.Id);
             var timeCapsule = new TimeCapsule
             {
                 UserId = userId,
@@ -968,7 +969,15 @@ namespace FutureMailAPI.Services
                 Status = 1, // 显示状态
                 Type = 0    // 时间触发类型
             };
-            _context.TimeCapsules.Add(timeCapsule);
+            if (existingCapsule != null)
+            {
+                timeCapsule.Id = existingCapsule.Id;
+                _context.Entry(existingCapsule).CurrentValues.SetValues(timeCapsule);
+            }
+            else
+            {
+                _context.TimeCapsules.Add(timeCapsule);
+            }
             await _context.SaveChangesAsync();
 
             // 构建响应

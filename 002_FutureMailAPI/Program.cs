@@ -1,0 +1,72 @@
+using System.Text;
+using System.Text.Json.Serialization;
+using FutureMailAPI.Data;
+using FutureMailAPI.Filters;
+using FutureMailAPI.Helpers;
+using FutureMailAPI.Services;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.FileProviders;
+using Microsoft.IdentityModel.Tokens;
+
+var builder = WebApplication.CreateBuilder(args);
+
+builder.Services.AddDbContext<FutureMailDbContext>(options =>
+    options.UseSqlite(builder.Configuration.GetConnectionString("DefaultConnection")));
+
+builder.Services.AddScoped<IPasswordHelper, PasswordHelper>();
+builder.Services.AddScoped<IUserService, UserService>();
+builder.Services.AddScoped<IAuthService, AuthService>();
+builder.Services.AddScoped<IOAuthService, OAuthService>();
+builder.Services.AddScoped<IMailService, MailService>();
+builder.Services.AddScoped<ITimeCapsuleService, TimeCapsuleService>();
+builder.Services.AddScoped<IPersonalSpaceService, PersonalSpaceService>();
+builder.Services.AddScoped<IFileUploadService, FileUploadService>();
+builder.Services.AddScoped<IAIAssistantService, AIAssistantService>();
+builder.Services.AddScoped<INotificationService, NotificationService>();
+builder.Services.AddScoped<IInitializationService, InitializationService>();
+
+// Every action passes OAuthAuthenticationFilter unless it is [AllowAnonymous]; enum values are
+// read and written by name (numbers are read too).
+builder.Services.AddControllers(options => options.Filters.Add<OAuthAuthenticationFilter>())
+    .AddJsonOptions(options => options.JsonSerializerOptions.Converters.Add(new JsonStringEnumConverter()));
+
+// The filter authenticates; the scheme serves Forbid() with the filter's validation settings.
+var jwtSettings = builder.Configuration.GetSection("Jwt");
+builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
+    .AddJwtBearer(options => options.TokenValidationParameters = new TokenValidationParameters
+    {
+        ValidateIssuerSigningKey = true,
+        IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes(jwtSettings["Key"] ?? throw new InvalidOperationException("JWT密钥未配置"))),
+        ValidateIssuer = true,
+        ValidIssuer = jwtSettings["Issuer"],
+        ValidateAudience = true,
+        ValidAudience = jwtSettings["Audience"],
+        ValidateLifetime = true,
+        ClockSkew = TimeSpan.Zero
+    });
+
+var app = builder.Build();
+
+using (var scope = app.Services.CreateScope())
+{
+    await scope.ServiceProvider.GetRequiredService<IInitializationService>().InitializeAsync();
+}
+
+// Uploaded files are served from the upload folder at /uploads, where FileUpload:BaseUrl points.
+var uploadPath = Path.GetFullPath(app.Configuration["FileUpload:UploadPath"] ?? "uploads");
+Directory.CreateDirectory(uploadPath);
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(uploadPath),
+    RequestPath = "/uploads"
+});
+
+app.MapControllers();
+
+app.Run();
+
+/// <summary>
+/// Lets the tests start the program through WebApplicationFactory.
+/// </summary>
+public partial class Program { }

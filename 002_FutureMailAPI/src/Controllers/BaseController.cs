@@ -1,0 +1,30 @@
+using FutureMailAPI.DTOs;
+using Microsoft.AspNetCore.Mvc;
+
+namespace FutureMailAPI.Controllers
+{
+    /// <summary>
+    /// The other half of BaseController (the claim readers stand in the first part's file): the
+    /// response helpers.
+    /// </summary>
+    public partial class BaseController
+    {
+        /// <summary>
+        /// 200，data 原样作为响应体（服务结果已是 ApiResponse，不再包装）
+        /// </summary>
+        protected IActionResult Success(object? data)
+        {
+            return Ok(data);
+        }
+
+        protected IActionResult BadRequestResponse(string message)
+        {
+            return BadRequest(ApiResponse<object>.ErrorResult(message));
+        }
+
+        protected IActionResult NotFoundResponse(string message)
+        {
+            return NotFound(ApiResponse<object>.ErrorResult(message));
+        }
+    }
+}
