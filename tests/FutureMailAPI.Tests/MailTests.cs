@@ -13,11 +13,11 @@ public class MailTests : IClassFixture<ApiFactory>
     internal static object Mail(string title = "Hello future", int recipientType = 0, string? recipientEmail = null, string deliveryTime = "2030-01-01T00:00:00Z") =>
         new { title, content = "开心的一天", recipientType, recipientEmail, deliveryTime, triggerType = 0, isEncrypted = false, theme = "blue" };
 
-    internal static async Task<JsonElement> Data(HttpResponseMessage response) =>
+    internal static async Task<JsonElement> ResultData(HttpResponseMessage response) =>
         (await ApiFactory.Json(response)).GetProperty("data");
 
     internal static async Task<int> CreateAsync(HttpClient client, object mail) =>
-        (await Data(await client.PostAsJsonAsync("/api/v1/mails", mail))).GetProperty("id").GetInt32();
+        (await ResultData(await client.PostAsJsonAsync("/api/v1/mails", mail))).GetProperty("id").GetInt32();
 
     private int CapsuleStatus(int mailId) => _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == mailId).Status);
 
@@ -26,7 +26,7 @@ public class MailTests : IClassFixture<ApiFactory>
     {
         var (client, _, _) = await _app.UserAsync();
         var response = await client.PostAsJsonAsync("/api/v1/mails", Mail());
-        var mail = await Data(response);
+        var mail = await ResultData(response);
 
         Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         Assert.EndsWith($"/api/v1/mails/{mail.GetProperty("id").GetInt32()}", response.Headers.Location!.ToString());
@@ -58,7 +58,7 @@ public class MailTests : IClassFixture<ApiFactory>
 
         Assert.Equal(HttpStatusCode.Created, compat.StatusCode);
         Assert.Equal(HttpStatusCode.Created, raw.StatusCode);
-        foreach (var mail in new[] { await Data(compat), await Data(raw) })
+        foreach (var mail in new[] { await ResultData(compat), await ResultData(raw) })
         {
             Assert.Equal(2, mail.GetProperty("recipientType").GetInt32());
             Assert.Equal(2, mail.GetProperty("triggerType").GetInt32());
@@ -81,7 +81,7 @@ public class MailTests : IClassFixture<ApiFactory>
         await CreateAsync(other, Mail("Alpha"));
 
         async Task<string[]> Titles(string query) =>
-            (await Data(await client.GetAsync("/api/v1/mails?" + query))).GetProperty("items").EnumerateArray()
+            (await ResultData(await client.GetAsync("/api/v1/mails?" + query))).GetProperty("items").EnumerateArray()
                 .Select(m => m.GetProperty("title").GetString()!).ToArray();
 
         Assert.Equal(new[] { "Beta", "Alpha" }, await Titles("status=1"));
@@ -89,7 +89,7 @@ public class MailTests : IClassFixture<ApiFactory>
         Assert.Equal(new[] { "Alpha" }, await Titles("keyword=Alpha"));
         Assert.Empty(await Titles("endDate=2020-01-01"));
         Assert.Equal(3, (await Titles($"startDate={DateTime.UtcNow.AddHours(-1):yyyy-MM-ddTHH:mm:ss}")).Length);
-        var page = await Data(await client.GetAsync("/api/v1/mails?pageIndex=2&pageSize=2"));
+        var page = await ResultData(await client.GetAsync("/api/v1/mails?pageIndex=2&pageSize=2"));
         Assert.Equal(3, page.GetProperty("totalCount").GetInt32());
         Assert.Single(page.GetProperty("items").EnumerateArray());
     }
@@ -101,7 +101,7 @@ public class MailTests : IClassFixture<ApiFactory>
         var (other, _, _) = await _app.UserAsync();
         var id = await CreateAsync(client, Mail());
 
-        Assert.Equal("Hello future", (await Data(await client.GetAsync($"/api/v1/mails/{id}"))).GetProperty("title").GetString());
+        Assert.Equal("Hello future", (await ResultData(await client.GetAsync($"/api/v1/mails/{id}"))).GetProperty("title").GetString());
         Assert.Equal(HttpStatusCode.NotFound, (await other.GetAsync($"/api/v1/mails/{id}")).StatusCode);
     }
 
@@ -113,7 +113,7 @@ public class MailTests : IClassFixture<ApiFactory>
 
         await client.PutAsJsonAsync($"/api/v1/mails/{id}", new { title = "New", content = "新内容", deliveryTime = "2032-02-02T00:00:00Z", theme = "red" });
         var refused = await client.PutAsJsonAsync($"/api/v1/mails/{id}", new { title = "Bad", deliveryTime = "2020-02-02T00:00:00Z" });
-        var mail = await Data(await client.GetAsync($"/api/v1/mails/{id}"));
+        var mail = await ResultData(await client.GetAsync($"/api/v1/mails/{id}"));
 
         Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
         Assert.Equal("New", mail.GetProperty("title").GetString());
@@ -140,12 +140,12 @@ public class MailTests : IClassFixture<ApiFactory>
         var id = await CreateAsync(client, Mail());
 
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync($"/api/v1/mails/{id}/revoke", null)).StatusCode);
-        Assert.Equal(4, (await Data(await client.GetAsync($"/api/v1/mails/{id}"))).GetProperty("status").GetInt32());
+        Assert.Equal(4, (await ResultData(await client.GetAsync($"/api/v1/mails/{id}"))).GetProperty("status").GetInt32());
         Assert.Equal(3, CapsuleStatus(id));
     }
 
     internal static async Task<int> DraftAsync(HttpClient client, string title = "Draft") =>
-        (await Data(await client.PostAsJsonAsync("/api/v1/mails/capsule", new
+        (await ResultData(await client.PostAsJsonAsync("/api/v1/mails/capsule", new
         {
             title, content = "希望", recipientType = "SELF", triggerType = "TIME", triggerCondition = new { at = "dawn" },
             attachments = new[] { "http://a/1.png" }, isEncrypted = false, capsuleStyle = "aurora"
@@ -158,12 +158,12 @@ public class MailTests : IClassFixture<ApiFactory>
         var id = await DraftAsync(client);
         await DraftAsync(client, "Other");
 
-        var list = await Data(await client.GetAsync("/api/v1/mails/capsule?keyword=Draft&pageSize=5"));
+        var list = await ResultData(await client.GetAsync("/api/v1/mails/capsule?keyword=Draft&pageSize=5"));
         Assert.Equal("DRAFT", list.GetProperty("items")[0].GetProperty("status").GetString());
         Assert.Equal(1, list.GetProperty("totalCount").GetInt32());
 
         var edited = await client.PutAsJsonAsync($"/api/v1/mails/capsule/{id}", new { title = "Draft 2", capsuleStyle = "sunset" });
-        var shown = await Data(await client.GetAsync($"/api/v1/mails/capsule/{id}"));
+        var shown = await ResultData(await client.GetAsync($"/api/v1/mails/capsule/{id}"));
         Assert.Equal(HttpStatusCode.OK, edited.StatusCode);
         Assert.Equal("Draft 2", shown.GetProperty("title").GetString());
         Assert.Equal("dawn", shown.GetProperty("triggerCondition").GetProperty("at").GetString());
@@ -189,7 +189,7 @@ public class MailTests : IClassFixture<ApiFactory>
         Assert.Equal(HttpStatusCode.BadRequest, past.StatusCode);
         Assert.Equal(HttpStatusCode.OK, sent.StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
-        var mail = await Data(await client.GetAsync($"/api/v1/mails/{id}"));
+        var mail = await ResultData(await client.GetAsync($"/api/v1/mails/{id}"));
         Assert.Equal(1, mail.GetProperty("status").GetInt32());
         Assert.Equal(new DateTime(2033, 3, 3), mail.GetProperty("deliveryTime").GetDateTime());
         var capsule = _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == id));
@@ -205,15 +205,15 @@ public class MailTests : IClassFixture<ApiFactory>
         var capsuleId = _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == mailId).Id);
         await client.PostAsync($"/api/v1/TimeCapsules/public/{capsuleId}/claim", null);
 
-        var unread = await Data(await client.GetAsync("/api/v1/mails/received?status=0"));
+        var unread = await ResultData(await client.GetAsync("/api/v1/mails/received?status=0"));
         var id = unread.GetProperty("items")[0].GetProperty("id").GetInt32();
-        Assert.Equal("Public", (await Data(await client.GetAsync($"/api/v1/mails/received/{id}"))).GetProperty("title").GetString());
+        Assert.Equal("Public", (await ResultData(await client.GetAsync($"/api/v1/mails/received/{id}"))).GetProperty("title").GetString());
         Assert.Equal(HttpStatusCode.NotFound, (await sender.GetAsync($"/api/v1/mails/received/{id}")).StatusCode);
 
         await client.PostAsync($"/api/v1/mails/received/{id}/mark-read", null);
-        var read = (await Data(await client.GetAsync("/api/v1/mails/received?status=1"))).GetProperty("items")[0];
+        var read = (await ResultData(await client.GetAsync("/api/v1/mails/received?status=1"))).GetProperty("items")[0];
         Assert.True(read.GetProperty("isRead").GetBoolean());
         Assert.NotEqual(JsonValueKind.Null, read.GetProperty("readAt").ValueKind);
-        Assert.Empty((await Data(await client.GetAsync("/api/v1/mails/received?status=0"))).GetProperty("items").EnumerateArray());
+        Assert.Empty((await ResultData(await client.GetAsync("/api/v1/mails/received?status=0"))).GetProperty("items").EnumerateArray());
     }
 }
