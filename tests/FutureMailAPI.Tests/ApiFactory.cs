@@ -28,6 +28,9 @@ public class ApiFactory : WebApplicationFactory<Program>
         return work(scope.ServiceProvider.GetRequiredService<FutureMailDbContext>());
     }
 
+    /// <summary>The capsule of a mail, as stored.</summary>
+    public Models.TimeCapsule CapsuleOf(int mailId) => Db(db => db.TimeCapsules.Single(c => c.SentMailId == mailId));
+
     /// <summary>Registers a new user; returns a client carrying its token, and its id.</summary>
     public async Task<(HttpClient Client, int Id, string Name)> UserAsync(string password = "secret1")
     {

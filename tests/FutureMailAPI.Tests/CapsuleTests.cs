@@ -12,11 +12,9 @@ public class CapsuleTests : IClassFixture<ApiFactory>
 
     public CapsuleTests(ApiFactory app) => _app = app;
 
-    private int CapsuleOf(int mailId) => _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == mailId).Id);
-
     /// <summary>A mail of the caller's with its capsule; returns the capsule id.</summary>
     private async Task<int> CapsuleAsync(HttpClient client, int recipientType = 0, string title = "Hello future") =>
-        CapsuleOf(await CreateAsync(client, Mail(title, recipientType)));
+        _app.CapsuleOf(await CreateAsync(client, Mail(title, recipientType))).Id;
 
     [Fact]
     public async Task Create_makes_one_capsule_for_the_callers_own_mail()
@@ -24,7 +22,7 @@ public class CapsuleTests : IClassFixture<ApiFactory>
         var (client, _, _) = await _app.UserAsync();
         var (other, _, _) = await _app.UserAsync();
         var mailId = await CreateAsync(client, Mail());
-        await client.DeleteAsync($"/api/v1/TimeCapsules/{CapsuleOf(mailId)}");
+        await client.DeleteAsync($"/api/v1/TimeCapsules/{_app.CapsuleOf(mailId).Id}");
 
         var created = await client.PostAsJsonAsync("/api/v1/TimeCapsules", new { sentMailId = mailId, positionX = 1, size = 2, color = "#FF0000", opacity = 0.5, rotation = 90, type = 1 });
         var capsule = await ResultData(created);
@@ -43,7 +41,7 @@ public class CapsuleTests : IClassFixture<ApiFactory>
     {
         var (client, _, _) = await _app.UserAsync();
         var (other, _, _) = await _app.UserAsync();
-        var id = CapsuleOf(await CreateAsync(client, Mail(deliveryTime: DateTime.UtcNow.AddDays(95).ToString("O"))));
+        var id = _app.CapsuleOf(await CreateAsync(client, Mail(deliveryTime: DateTime.UtcNow.AddDays(95).ToString("O")))).Id;
 
         var capsule = await ResultData(await client.GetAsync($"/api/v1/TimeCapsules/{id}"));
         Assert.Equal("Hello future", capsule.GetProperty("mailTitle").GetString());

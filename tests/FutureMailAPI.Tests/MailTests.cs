@@ -19,7 +19,7 @@ public class MailTests : IClassFixture<ApiFactory>
     internal static async Task<int> CreateAsync(HttpClient client, object mail) =>
         (await ResultData(await client.PostAsJsonAsync("/api/v1/mails", mail))).GetProperty("id").GetInt32();
 
-    private int CapsuleStatus(int mailId) => _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == mailId).Status);
+    private int CapsuleStatus(int mailId) => _app.CapsuleOf(mailId).Status;
 
     [Fact]
     public async Task Create_answers_201_with_a_pending_mail_and_its_capsule()
@@ -168,7 +168,7 @@ public class MailTests : IClassFixture<ApiFactory>
         Assert.Equal("Draft 2", shown.GetProperty("title").GetString());
         Assert.Equal("dawn", shown.GetProperty("triggerCondition").GetProperty("at").GetString());
         Assert.Equal("http://a/1.png", shown.GetProperty("attachments")[0].GetProperty("url").GetString());
-        Assert.Equal("sunset", _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == id).Style));
+        Assert.Equal("sunset", _app.CapsuleOf(id).Style);
 
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync($"/api/v1/mails/capsule/{id}/revoke", null)).StatusCode);
         Assert.Equal(3, CapsuleStatus(id));
@@ -180,7 +180,7 @@ public class MailTests : IClassFixture<ApiFactory>
     {
         var (client, _, _) = await _app.UserAsync();
         var id = await DraftAsync(client);
-        var capsuleId = _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == id).Id);
+        var capsuleId = _app.CapsuleOf(id).Id;
 
         var past = await client.PostAsJsonAsync("/api/v1/mails/send-to-future", new { mailId = id, deliveryTime = "2020-03-03T00:00:00Z" });
         var sent = await client.PostAsJsonAsync("/api/v1/mails/send-to-future", new { mailId = id, deliveryTime = "2033-03-03T00:00:00Z" });
@@ -192,7 +192,7 @@ public class MailTests : IClassFixture<ApiFactory>
         var mail = await ResultData(await client.GetAsync($"/api/v1/mails/{id}"));
         Assert.Equal(1, mail.GetProperty("status").GetInt32());
         Assert.Equal(new DateTime(2033, 3, 3), mail.GetProperty("deliveryTime").GetDateTime());
-        var capsule = _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == id));
+        var capsule = _app.CapsuleOf(id);
         Assert.Equal((capsuleId, 1, 0.0), (capsule.Id, capsule.Status, capsule.PositionX));
     }
 
@@ -202,7 +202,7 @@ public class MailTests : IClassFixture<ApiFactory>
         var (sender, _, _) = await _app.UserAsync();
         var (client, _, _) = await _app.UserAsync();
         var mailId = await CreateAsync(sender, Mail("Public", recipientType: 2));
-        var capsuleId = _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == mailId).Id);
+        var capsuleId = _app.CapsuleOf(mailId).Id;
         await client.PostAsync($"/api/v1/TimeCapsules/public/{capsuleId}/claim", null);
 
         var unread = await ResultData(await client.GetAsync("/api/v1/mails/received?status=0"));

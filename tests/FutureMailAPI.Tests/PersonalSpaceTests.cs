@@ -13,8 +13,7 @@ public class PersonalSpaceTests : IClassFixture<ApiFactory>
 
     private async Task ClaimAsync(HttpClient client, int mailId)
     {
-        var capsuleId = _app.Db(db => db.TimeCapsules.Single(c => c.SentMailId == mailId).Id);
-        await client.PostAsync($"/api/v1/TimeCapsules/public/{capsuleId}/claim", null);
+        await client.PostAsync($"/api/v1/TimeCapsules/public/{_app.CapsuleOf(mailId).Id}/claim", null);
     }
 
     [Fact]
