@@ -1,5 +1,4 @@
 using System.Text;
-using System.Text.Json.Serialization;
 using FutureMailAPI.Data;
 using FutureMailAPI.Filters;
 using FutureMailAPI.Helpers;
@@ -26,10 +25,8 @@ builder.Services.AddScoped<IAIAssistantService, AIAssistantService>();
 builder.Services.AddScoped<INotificationService, NotificationService>();
 builder.Services.AddScoped<IInitializationService, InitializationService>();
 
-// Every action passes OAuthAuthenticationFilter unless it is [AllowAnonymous]; enum values are
-// read and written by name (numbers are read too).
-builder.Services.AddControllers(options => options.Filters.Add<OAuthAuthenticationFilter>())
-    .AddJsonOptions(options => options.JsonSerializerOptions.Converters.Add(new JsonStringEnumConverter()));
+// Every action passes OAuthAuthenticationFilter unless it is [AllowAnonymous].
+builder.Services.AddControllers(options => options.Filters.Add<OAuthAuthenticationFilter>());
 
 // The filter authenticates; the scheme serves Forbid() with the filter's validation settings.
 var jwtSettings = builder.Configuration.GetSection("Jwt");

@@ -21,7 +21,7 @@ public class AccountTests : IClassFixture<ApiFactory>
     private async Task<JsonElement> PostJson(string url, object body, HttpClient? client = null) =>
         await ApiFactory.Json(await Post(url, body, client));
 
-    private Task<JsonElement> Grant(string username, string password, string loginType = "Username") =>
+    private Task<JsonElement> Grant(string username, string password, int loginType = 0) =>
         PostJson("/api/v1/auth/token", new { clientId = "futuremail_default_client", clientSecret = "futuremail_default_secret", username, password, loginType });
 
     [Fact]
@@ -78,7 +78,7 @@ public class AccountTests : IClassFixture<ApiFactory>
     public async Task Password_grant_finds_by_email_and_refuses_a_wrong_password_and_a_disabled_user()
     {
         var (_, id, name) = await _app.UserAsync();
-        Assert.True((await Grant($"{name}@example.com", "secret1", "Email")).GetProperty("success").GetBoolean());
+        Assert.True((await Grant($"{name}@example.com", "secret1", 1)).GetProperty("success").GetBoolean());
         Assert.Equal("密码错误", (await Grant(name, "wrong-1")).GetProperty("message").GetString());
 
         _app.Db(db => { db.Users.Single(u => u.Id == id).Status = UserStatus.Disabled; return db.SaveChanges(); });

@@ -32,7 +32,7 @@ public class PersonalSpaceTests : IClassFixture<ApiFactory>
         Assert.Equal(2, day.GetProperty("events").GetArrayLength());
 
         var received = (await ResultData(await client.GetAsync("/api/v1/PersonalSpace/timeline"))).GetProperty("timeline")[0].GetProperty("events");
-        Assert.Equal(("RECEIVED", senderId), (received[0].GetProperty("type").GetString(), received[0].GetProperty("withUser").GetProperty("userId").GetInt32()));
+        Assert.Equal((1, senderId), (received[0].GetProperty("type").GetInt32(), received[0].GetProperty("withUser").GetProperty("userId").GetInt32()));
         Assert.Empty((await ResultData(await sender.GetAsync("/api/v1/PersonalSpace/timeline?endDate=2020-01-01"))).GetProperty("timeline").EnumerateArray());
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/api/v1/PersonalSpace/timeline?type=FOO")).StatusCode);
     }
@@ -69,7 +69,7 @@ public class PersonalSpaceTests : IClassFixture<ApiFactory>
         await CreateAsync(client, Mail());
 
         var subscription = await ResultData(await client.GetAsync("/api/v1/PersonalSpace/subscription"));
-        Assert.Equal(("FREE", 8), (subscription.GetProperty("plan").GetString(), subscription.GetProperty("remainingMails").GetInt32()));
+        Assert.Equal((0, 8), (subscription.GetProperty("plan").GetInt32(), subscription.GetProperty("remainingMails").GetInt32()));
     }
 
     [Fact]

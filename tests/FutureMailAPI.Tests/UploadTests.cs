@@ -30,8 +30,8 @@ public class UploadTests : IClassFixture<ApiFactory>
 
         var file = await ResultData(await client.PostAsync("/api/v1/upload/attachment", form));
         var url = new Uri(file.GetProperty("fileUrl").GetString()!);
-        Assert.Equal(($"/uploads/{id}/docs/{file.GetProperty("fileId").GetString()}.pdf", "note.pdf", 16L, "application/pdf", "DOCUMENT"),
-            (url.AbsolutePath, file.GetProperty("fileName").GetString(), file.GetProperty("fileSize").GetInt64(), file.GetProperty("contentType").GetString(), file.GetProperty("type").GetString()));
+        Assert.Equal(($"/uploads/{id}/docs/{file.GetProperty("fileId").GetString()}.pdf", "note.pdf", 16L, "application/pdf", 3),
+            (url.AbsolutePath, file.GetProperty("fileName").GetString(), file.GetProperty("fileSize").GetInt64(), file.GetProperty("contentType").GetString(), file.GetProperty("type").GetInt32()));
         Assert.Equal("hello attachment", await _app.CreateClient().GetStringAsync(url.AbsolutePath));
     }
 
@@ -58,7 +58,7 @@ public class UploadTests : IClassFixture<ApiFactory>
         var (client, id, file) = await AvatarAsync();
         var fileId = file.GetProperty("fileId").GetString();
 
-        Assert.Equal("IMAGE", file.GetProperty("type").GetString());
+        Assert.Equal(0, file.GetProperty("type").GetInt32());
         Assert.Equal($"/uploads/{id}/avatar/{fileId}.png", new Uri(file.GetProperty("fileUrl").GetString()!).AbsolutePath);
         Assert.Equal("png bytes", await _app.CreateClient().GetStringAsync(new Uri(file.GetProperty("thumbnailUrl").GetString()!).AbsolutePath));
         var pdf = await ApiFactory.Json(await client.PostAsync("/api/v1/FileUpload/avatar", Form("me.pdf", "application/pdf", "x")));
