@@ -1,4 +1,3 @@
-using System.Text;
 using FutureMailAPI.Data;
 using FutureMailAPI.Filters;
 using FutureMailAPI.Helpers;
@@ -6,7 +5,6 @@ using FutureMailAPI.Services;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.FileProviders;
-using Microsoft.IdentityModel.Tokens;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -29,19 +27,9 @@ builder.Services.AddScoped<IInitializationService, InitializationService>();
 builder.Services.AddControllers(options => options.Filters.Add<OAuthAuthenticationFilter>());
 
 // The filter authenticates; the scheme serves Forbid() with the filter's validation settings.
-var jwtSettings = builder.Configuration.GetSection("Jwt");
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
-    .AddJwtBearer(options => options.TokenValidationParameters = new TokenValidationParameters
-    {
-        ValidateIssuerSigningKey = true,
-        IssuerSigningKey = new SymmetricSecurityKey(Encoding.ASCII.GetBytes(jwtSettings["Key"] ?? throw new InvalidOperationException("JWT密钥未配置"))),
-        ValidateIssuer = true,
-        ValidIssuer = jwtSettings["Issuer"],
-        ValidateAudience = true,
-        ValidAudience = jwtSettings["Audience"],
-        ValidateLifetime = true,
-        ClockSkew = TimeSpan.Zero
-    });
+    .AddJwtBearer(options => options.TokenValidationParameters =
+        OAuthAuthenticationFilter.CreateValidationParameters(builder.Configuration));
 
 var app = builder.Build();
 

@@ -66,25 +66,9 @@ namespace FutureMailAPI.Filters
             {
                 // 首先检查是否是OAuth令牌
                 var jwtHandler = new JwtSecurityTokenHandler();
-                var jwtSettings = _configuration.GetSection("Jwt");
                 // A missing Jwt:Key throws here. The catch-all below turns that into a 401, not a
                 // startup or 500 error.
-                var key = Encoding.ASCII.GetBytes(jwtSettings["Key"] ?? throw new InvalidOperationException("JWT密钥未配置"));
-
-                // The issuer, audience, key and expiry must all match configuration. ClockSkew is
-                // zero, so a token is refused the instant it expires, with no default grace
-                // period.
-                var validationParameters = new TokenValidationParameters
-                {
-                    ValidateIssuerSigningKey = true,
-                    IssuerSigningKey = new SymmetricSecurityKey(key),
-                    ValidateIssuer = true,
-                    ValidIssuer = jwtSettings["Issuer"],
-                    ValidateAudience = true,
-                    ValidAudience = jwtSettings["Audience"],
-                    ValidateLifetime = true,
-                    ClockSkew = TimeSpan.Zero
-                };
+                var validationParameters = CreateValidationParameters(_configuration);
 
                 // Throws on any validation failure, which the catch blocks below map to 401
                 // responses.
@@ -166,6 +150,29 @@ namespace FutureMailAPI.Filters
                 _logger.LogError(ex, "OAuth认证时发生错误");
                 context.Result = new UnauthorizedObjectResult(new { message = "令牌验证失败" });
             }
+        }
+
+        /// <summary>
+        /// The issuer, audience, key and expiry must all match configuration. ClockSkew is
+        /// zero, so a token is refused the instant it expires, with no default grace
+        /// period. The JwtBearer scheme in Program.cs takes the same settings.
+        /// </summary>
+        public static TokenValidationParameters CreateValidationParameters(IConfiguration configuration)
+        {
+            var jwtSettings = configuration.GetSection("Jwt");
+            var key = Encoding.ASCII.GetBytes(jwtSettings["Key"] ?? throw new InvalidOperationException("JWT密钥未配置"));
+
+            return new TokenValidationParameters
+            {
+                ValidateIssuerSigningKey = true,
+                IssuerSigningKey = new SymmetricSecurityKey(key),
+                ValidateIssuer = true,
+                ValidIssuer = jwtSettings["Issuer"],
+                ValidateAudience = true,
+                ValidAudience = jwtSettings["Audience"],
+                ValidateLifetime = true,
+                ClockSkew = TimeSpan.Zero
+            };
         }
     }
 }
