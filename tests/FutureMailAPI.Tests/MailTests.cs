@@ -193,7 +193,7 @@ public class MailTests : IClassFixture<ApiFactory>
         Assert.Equal(1, mail.GetProperty("status").GetInt32());
         Assert.Equal(new DateTime(2033, 3, 3), mail.GetProperty("deliveryTime").GetDateTime());
         var capsule = _app.CapsuleOf(id);
-        Assert.Equal((capsuleId, 1, 0.0), (capsule.Id, capsule.Status, capsule.PositionX));
+        Assert.Equal((capsuleId, 1, "aurora"), (capsule.Id, capsule.Status, capsule.Style));
     }
 
     [Fact]

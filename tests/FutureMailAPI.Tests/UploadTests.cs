@@ -41,8 +41,10 @@ public class UploadTests : IClassFixture<ApiFactory>
         var (client, _, _) = await _app.UserAsync();
         var wrongType = await client.PostAsync("/api/v1/upload/attachment", Form("note.pdf", "application/pdf", "x", "IMAGE"));
         var empty = await client.PostAsync("/api/v1/upload/attachment", Form("note.pdf", "application/pdf", "", "DOCUMENT"));
+        var misnamed = await client.PostAsync("/api/v1/upload/attachment", Form("photo.txt", "image/png", "x", "IMAGE"));
 
         Assert.Equal("不支持的文件类型", (await ApiFactory.Json(wrongType)).GetProperty("message").GetString());
+        Assert.Equal("不支持的文件类型", (await ApiFactory.Json(misnamed)).GetProperty("message").GetString());
         Assert.Equal(HttpStatusCode.BadRequest, empty.StatusCode);
     }
 

@@ -16,7 +16,7 @@ public partial class OAuthService : IOAuthService
     public async Task<ApiResponse<OAuthTokenResponseDto>> LoginAsync(OAuthLoginRequestDto request)
     {
         // Finds a live user by name, mail or phone depending on LoginType. An unknown LoginType
-        // adds no filter and would pick the first user of any kind.
+        // is refused.
         try
         {
             // 根据登录类型构建查询条件
@@ -33,6 +33,8 @@ public partial class OAuthService : IOAuthService
                 case LoginType.Phone:
                     query = query.Where(u => u.Phone == request.Username && u.IsDeleted == 0);
                     break;
+                default:
+                    return new ApiResponse<OAuthTokenResponseDto>(400, "不支持的登录类型", 400);
             }
 
             // 查询用户
@@ -165,8 +167,8 @@ public partial class OAuthService : IOAuthService
             var token = await _context.OAuthTokens
                 .FirstOrDefaultAsync(t => t.AccessToken == accessToken);
 
-            // Revoking sets expiry to now rather than deleting the row; an unknown token or any
-            // exception returns false.
+            // Revoking sets expiry to now rather than deleting the row; an unknown token returns
+            // false, and an exception is thrown on to the caller.
             if (token != null)
             {
                 // 将token标记为已撤销（设置过期时间为当前时间）
@@ -179,7 +181,7 @@ public partial class OAuthService : IOAuthService
         }
         catch
         {
-            return false;
+            throw;
         }
     }
 

@@ -179,9 +179,14 @@ namespace FutureMailAPI.Controllers
                     }
                     
                     // The raw text must be "true" or "false", in any case. A quoted string is
-                    // accepted too, since ToString drops the quotes.
-                    if (rawMail.ContainsKey("isEncrypted"))
-                        compatDto.isEncrypted = bool.Parse(rawMail["isEncrypted"].ToString());
+                    // accepted too, since ToString drops the quotes. JSON null keeps the default;
+                    // any other value is refused as a bad request.
+                    if (rawMail.ContainsKey("isEncrypted") && rawMail["isEncrypted"] != null)
+                    {
+                        if (!bool.TryParse(rawMail["isEncrypted"].ToString(), out var isEncrypted))
+                            return BadRequest(ApiResponse<SentMailResponseDto>.ErrorResult("isEncrypted必须为true或false"));
+                        compatDto.isEncrypted = isEncrypted;
+                    }
                     
                     if (rawMail.ContainsKey("capsuleStyle"))
                         compatDto.capsuleStyle = rawMail["capsuleStyle"]?.ToString() ?? "default";

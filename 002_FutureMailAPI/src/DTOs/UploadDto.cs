@@ -109,10 +109,10 @@ namespace FutureMailAPI.DTOs
     public class FileUploadFormDto
     {
         /// <summary>
-        /// 文件类型
+        /// 文件类型（可空，未提交时 Required 才会生效）
         /// </summary>
         [Required(ErrorMessage = "文件类型不能为空")]
-        public AttachmentType Type { get; set; }
+        public AttachmentType? Type { get; set; }
 
         /// <summary>
         /// 文件描述

@@ -57,11 +57,21 @@ namespace FutureMailAPI.Services
                 // 生成唯一文件ID和文件名
                 var fileId = GenerateFileId();
                 var fileExtension = Path.GetExtension(file.FileName);
+                // 声明为已知类型时，扩展名须与它相符，文件才按所验证的类型存放和提供
+                if (GetAttachmentType(contentType) != AttachmentType.OTHER && GetContentType(fileExtension) != contentType)
+                {
+                    return ApiResponse<FileUploadResponseDto>.ErrorResult("不支持的文件类型");
+                }
                 var fileName = $"{fileId}{fileExtension}";
                 
                 // 创建用户目录
                 var userDirectory = Path.Combine(_uploadPath, userId.ToString());
                 var categoryDirectory = string.IsNullOrEmpty(request.Category) ? userDirectory : Path.Combine(userDirectory, request.Category);
+                // 分类目录须留在用户目录之内
+                if (!Path.GetFullPath(categoryDirectory + Path.DirectorySeparatorChar).StartsWith(Path.GetFullPath(userDirectory) + Path.DirectorySeparatorChar))
+                {
+                    return ApiResponse<FileUploadResponseDto>.ErrorResult("文件分类无效");
+                }
                 Directory.CreateDirectory(categoryDirectory);
 
                 // 保存文件
@@ -125,13 +135,15 @@ namespace FutureMailAPI.Services
                 }
 
                 // 查找文件（支持不同扩展名）
-                var files = Directory.GetFiles(userDirectory, $"{fileId}*", SearchOption.AllDirectories);
+                var files = Directory.GetFiles(userDirectory, $"{fileId}*", SearchOption.AllDirectories)
+                    .Where(f => Path.GetFileNameWithoutExtension(f) == fileId || Path.GetFileNameWithoutExtension(f) == fileId + "_thumb").ToArray();
                 if (files.Length == 0)
                 {
                     return ApiResponse<bool>.ErrorResult("文件不存在");
                 }
 
                 // 删除主文件和缩略图
+                var failed = false;
                 foreach (var file in files)
                 {
                     try
@@ -141,7 +153,13 @@ namespace FutureMailAPI.Services
                     catch (Exception ex)
                     {
                         _logger.LogWarning(ex, $"删除文件 {file} 失败");
+                        failed = true;
                     }
+                }
+
+                if (failed)
+                {
+                    return ApiResponse<bool>.ErrorResult("删除文件失败");
                 }
 
                 return ApiResponse<bool>.SuccessResult(true);
@@ -163,7 +181,8 @@ namespace FutureMailAPI.Services
                     return ApiResponse<FileUploadResponseDto>.ErrorResult("文件不存在");
                 }
 
-                var files = Directory.GetFiles(userDirectory, $"{fileId}*", SearchOption.AllDirectories);
+                var files = Directory.GetFiles(userDirectory, $"{fileId}*", SearchOption.AllDirectories)
+                    .Where(f => Path.GetFileNameWithoutExtension(f) == fileId || Path.GetFileNameWithoutExtension(f) == fileId + "_thumb").ToArray();
                 if (files.Length == 0)
                 {
                     return ApiResponse<FileUploadResponseDto>.ErrorResult("文件不存在");

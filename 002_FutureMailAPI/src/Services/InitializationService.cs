@@ -15,16 +15,19 @@ namespace FutureMailAPI.Services
         /// </summary>
         private readonly FutureMailDbContext _context;
         private readonly ILogger<InitializationService> _logger;
+        private readonly IConfiguration _configuration;
 
         /// <summary>
         /// 构造函数
         /// </summary>
         /// <param name="context">数据库上下文</param>
         /// <param name="logger">日志记录器</param>
-        public InitializationService(FutureMailDbContext context, ILogger<InitializationService> logger)
+        /// <param name="configuration">配置（默认客户端密钥取自 OAuth:DefaultClientSecret）</param>
+        public InitializationService(FutureMailDbContext context, ILogger<InitializationService> logger, IConfiguration configuration)
         {
             _context = context;
             _logger = logger;
+            _configuration = configuration;
         }
 
         /// <summary>
@@ -60,7 +63,7 @@ namespace FutureMailAPI.Services
                 var defaultClient = new OAuthClient
                 {
                     ClientId = defaultClientId,
-                    ClientSecret = "futuremail_default_secret",
+                    ClientSecret = _configuration["OAuth:DefaultClientSecret"] ?? throw new InvalidOperationException("默认OAuth客户端密钥未配置"),
                     Name = "FutureMail默认客户端",
                     RedirectUris = JsonSerializer.Serialize(new[] { "http://localhost:3000/callback", "http://localhost:8080/callback" }),
                     Scopes = JsonSerializer.Serialize(new[] { "read", "write" }),

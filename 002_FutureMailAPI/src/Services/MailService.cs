@@ -957,7 +957,7 @@ namespace FutureMailAPI.Services
             // as in CreateMailAsync.
             await _context.SaveChangesAsync();
 
-            // 创建时间胶囊；草稿已有胶囊时（一封邮件至多一个），由它取新胶囊的值
+            // 创建时间胶囊；草稿已有胶囊时（一封邮件至多一个），沿用它（保留样式与位置），只改为显示状态和时间触发类型
             var existingCapsule = await _context.TimeCapsules.FirstOrDefaultAsync(tc => tc.SentMailId == mail.Id);
             var timeCapsule = new TimeCapsule
             {
@@ -971,8 +971,8 @@ namespace FutureMailAPI.Services
             };
             if (existingCapsule != null)
             {
-                timeCapsule.Id = existingCapsule.Id;
-                _context.Entry(existingCapsule).CurrentValues.SetValues(timeCapsule);
+                existingCapsule.Status = timeCapsule.Status;
+                existingCapsule.Type = timeCapsule.Type;
             }
             else
             {
