@@ -135,8 +135,7 @@ namespace FutureMailAPI.Services
                 }
 
                 // 查找文件（支持不同扩展名）
-                var files = Directory.GetFiles(userDirectory, $"{fileId}*", SearchOption.AllDirectories)
-                    .Where(f => Path.GetFileNameWithoutExtension(f) == fileId || Path.GetFileNameWithoutExtension(f) == fileId + "_thumb").ToArray();
+                var files = FindFiles(userDirectory, fileId);
                 if (files.Length == 0)
                 {
                     return ApiResponse<bool>.ErrorResult("文件不存在");
@@ -181,8 +180,7 @@ namespace FutureMailAPI.Services
                     return ApiResponse<FileUploadResponseDto>.ErrorResult("文件不存在");
                 }
 
-                var files = Directory.GetFiles(userDirectory, $"{fileId}*", SearchOption.AllDirectories)
-                    .Where(f => Path.GetFileNameWithoutExtension(f) == fileId || Path.GetFileNameWithoutExtension(f) == fileId + "_thumb").ToArray();
+                var files = FindFiles(userDirectory, fileId);
                 if (files.Length == 0)
                 {
                     return ApiResponse<FileUploadResponseDto>.ErrorResult("文件不存在");
@@ -248,6 +246,16 @@ namespace FutureMailAPI.Services
                 AttachmentType.VOICE => _allowedAudioTypes.Contains(contentType),
                 _ => true // 其他类型允许
             };
+        }
+
+        /// <summary>
+        /// 用户目录下名为该文件ID的文件及其缩略图（任意扩展名）
+        /// </summary>
+        private static string[] FindFiles(string userDirectory, string fileId)
+        {
+            return Directory.GetFiles(userDirectory, $"{fileId}*", SearchOption.AllDirectories)
+                .Where(f => Path.GetFileNameWithoutExtension(f) is var name && (name == fileId || name == fileId + "_thumb"))
+                .ToArray();
         }
 
         private string GenerateFileId()
