@@ -933,6 +933,7 @@ namespace FutureMailAPI.Services
             // 查找邮件
             var mail = await _context.SentMails
                 .Include(m => m.Sender)
+                .Include(m => m.TimeCapsule)
                 .FirstOrDefaultAsync(m => m.Id == sendToFutureDto.MailId && m.SenderId == userId);
 
             if (mail == null)
@@ -958,7 +959,6 @@ namespace FutureMailAPI.Services
             await _context.SaveChangesAsync();
 
             // 创建时间胶囊；草稿已有胶囊时（一封邮件至多一个），沿用它（保留样式与位置），只改为显示状态和时间触发类型
-            var existingCapsule = await _context.TimeCapsules.FirstOrDefaultAsync(tc => tc.SentMailId == mail.Id);
             var timeCapsule = new TimeCapsule
             {
                 UserId = userId,
@@ -969,10 +969,10 @@ namespace FutureMailAPI.Services
                 Status = 1, // 显示状态
                 Type = 0    // 时间触发类型
             };
-            if (existingCapsule != null)
+            if (mail.TimeCapsule != null)
             {
-                existingCapsule.Status = timeCapsule.Status;
-                existingCapsule.Type = timeCapsule.Type;
+                mail.TimeCapsule.Status = timeCapsule.Status;
+                mail.TimeCapsule.Type = timeCapsule.Type;
             }
             else
             {
