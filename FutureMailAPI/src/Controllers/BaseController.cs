@@ -1,30 +1,33 @@
-using FutureMailAPI.DTOs;
 using Microsoft.AspNetCore.Mvc;
+using System.Security.Claims;
 
 namespace FutureMailAPI.Controllers
 {
-    /// <summary>
-    /// The other half of BaseController (the claim readers stand in the first part's file): the
-    /// response helpers.
-    /// </summary>
-    public partial class BaseController
+    [ApiController]
+    public partial class BaseController : ControllerBase
     {
-        /// <summary>
-        /// 200，data 原样作为响应体（服务结果已是 ApiResponse，不再包装）
-        /// </summary>
-        protected IActionResult Success(object? data)
+        protected int GetCurrentUserId()
         {
-            return Ok(data);
+            var userIdClaim = User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
+            // Any missing or non-numeric NameIdentifier claim becomes 0, so callers treat 0 as "no
+            // user".
+            return int.TryParse(userIdClaim, out int userId) ? userId : 0;
         }
 
-        protected IActionResult BadRequestResponse(string message)
+        protected string GetCurrentUserEmail()
         {
-            return BadRequest(ApiResponse<object>.ErrorResult(message));
+            return User.FindFirst(ClaimTypes.Email)?.Value ?? string.Empty;
         }
 
-        protected IActionResult NotFoundResponse(string message)
+        protected string GetCurrentUsername()
         {
-            return NotFound(ApiResponse<object>.ErrorResult(message));
+            return User.FindFirst(ClaimTypes.Name)?.Value ?? string.Empty;
+        }
+
+        protected string GetCurrentClientId()
+        {
+            // 支持 OAuth 2.0 客户端模式
+            return User.FindFirst("client_id")?.Value ?? GetCurrentUserId().ToString();
         }
     }
 }

@@ -9,8 +9,8 @@ using FutureMailAPI.Helpers;
 namespace FutureMailAPI.Services;
 
 /// <summary>
-/// The other half of OAuthService (login, refresh and revoke stand in the first part's file):
-/// construction, token generation and the user lookup.
+/// Construction, token generation and the user lookup of OAuthService; login, refresh, revoke
+/// and the token lookup stand in OAuthService.Tokens.cs.
 /// </summary>
 public partial class OAuthService
 {
