@@ -100,7 +100,7 @@ namespace FutureMailAPI.Controllers
             // A client-credentials token may carry no numeric user id, so userId can be 0 here.
             var userId = GetCurrentUserId();
             
-            dynamic user = null;
+            UserResponseDto? user = null;
             // Only positive ids trigger a lookup; otherwise user stays null and Success is
             // returned with a null payload rather than an error.
             if (userId > 0)

@@ -261,7 +261,7 @@ namespace FutureMailAPI.Controllers
                 var currentUserId = GetCurrentUserId();
                 if (currentUserId <= 0)
                 {
-                    return Unauthorized(ApiResponse<PagedResponse<FutureMailAPI.DTOs.SentMailResponseDto>>.ErrorResult("未授权访问"));
+                    return Unauthorized(ApiResponse<PagedResponse<SentMailResponseDto>>.ErrorResult("未授权访问"));
                 }
 
                 // Paging, filtering and keyword handling are passed through unchanged inside
@@ -278,7 +278,7 @@ namespace FutureMailAPI.Controllers
             catch (Exception ex)
             {
         _logger.LogError(ex, "获取邮件列表时发生错误");
-           return StatusCode(500, ApiResponse<PagedResponse<FutureMailAPI.DTOs.SentMailResponseDto>>.ErrorResult("服务器内部错误"));
+           return StatusCode(500, ApiResponse<PagedResponse<SentMailResponseDto>>.ErrorResult("服务器内部错误"));
             }
         }
 
@@ -350,7 +350,7 @@ namespace FutureMailAPI.Controllers
             var currentUserId = GetCurrentUserId();
             if (currentUserId <= 0)
             {
-                return Unauthorized(ApiResponse<PagedResponse<FutureMailAPI.DTOs.ReceivedMailResponseDto>>.ErrorResult("未授权访问"));
+                return Unauthorized(ApiResponse<PagedResponse<ReceivedMailResponseDto>>.ErrorResult("未授权访问"));
             }
 
             // The result is returned with 200 even when Success is false, so clients must check
@@ -370,7 +370,7 @@ namespace FutureMailAPI.Controllers
             var currentUserId = GetCurrentUserId();
             if (currentUserId <= 0)
             {
-                return Unauthorized(ApiResponse<FutureMailAPI.DTOs.ReceivedMailResponseDto>.ErrorResult("未授权访问"));
+                return Unauthorized(ApiResponse<ReceivedMailResponseDto>.ErrorResult("未授权访问"));
             }
 
             // A failed lookup for this caller and id always becomes 404.
@@ -447,13 +447,13 @@ namespace FutureMailAPI.Controllers
         {
             if (!ModelState.IsValid)
             {
-                return BadRequest(ApiResponse<FutureMailAPI.DTOs.SaveToCapsuleResponseDto>.ErrorResult("请求参数无效"));
+                return BadRequest(ApiResponse<SaveToCapsuleResponseDto>.ErrorResult("请求参数无效"));
             }
 
             var currentUserId = GetCurrentUserId();
             if (currentUserId <= 0)
             {
-                return Unauthorized(ApiResponse<FutureMailAPI.DTOs.SaveToCapsuleResponseDto>.ErrorResult("未授权访问"));
+                return Unauthorized(ApiResponse<SaveToCapsuleResponseDto>.ErrorResult("未授权访问"));
             }
 
             var result = await _mailService.SaveToCapsuleAsync(currentUserId, dto);
@@ -505,7 +505,7 @@ namespace FutureMailAPI.Controllers
             var currentUserId = GetCurrentUserId();
             if (currentUserId <= 0)
             {
-                return Unauthorized(ApiResponse<PagedResponse<FutureMailAPI.DTOs.CapsuleMailListResponseDto>>.ErrorResult("未授权访问"));
+                return Unauthorized(ApiResponse<PagedResponse<CapsuleMailListResponseDto>>.ErrorResult("未授权访问"));
             }
 
             // Status and recipientType stay nullable here, so null means that filter is not
@@ -531,7 +531,7 @@ namespace FutureMailAPI.Controllers
             var currentUserId = GetCurrentUserId();
             if (currentUserId <= 0)
             {
-                return Unauthorized(ApiResponse<FutureMailAPI.DTOs.CapsuleMailDetailResponseDto>.ErrorResult("未授权访问"));
+                return Unauthorized(ApiResponse<CapsuleMailDetailResponseDto>.ErrorResult("未授权访问"));
             }
 
             // A failed lookup becomes 404, the same as for sent and received mail.
@@ -556,13 +556,13 @@ namespace FutureMailAPI.Controllers
         {
             if (!ModelState.IsValid)
             {
-                return BadRequest(ApiResponse<FutureMailAPI.DTOs.CapsuleMailDetailResponseDto>.ErrorResult("请求参数无效"));
+                return BadRequest(ApiResponse<CapsuleMailDetailResponseDto>.ErrorResult("请求参数无效"));
             }
 
             var currentUserId = GetCurrentUserId();
             if (currentUserId <= 0)
             {
-                return Unauthorized(ApiResponse<FutureMailAPI.DTOs.CapsuleMailDetailResponseDto>.ErrorResult("未授权访问"));
+                return Unauthorized(ApiResponse<CapsuleMailDetailResponseDto>.ErrorResult("未授权访问"));
             }
 
             // Model validation and the user check pass first. Update rules for capsule mail live
@@ -614,13 +614,13 @@ namespace FutureMailAPI.Controllers
         {
             if (!ModelState.IsValid)
             {
-                return BadRequest(ApiResponse<FutureMailAPI.DTOs.SendToFutureResponseDto>.ErrorResult("请求参数无效"));
+                return BadRequest(ApiResponse<SendToFutureResponseDto>.ErrorResult("请求参数无效"));
             }
 
             var currentUserId = GetCurrentUserId();
             if (currentUserId <= 0)
             {
-                return Unauthorized(ApiResponse<FutureMailAPI.DTOs.SendToFutureResponseDto>.ErrorResult("未授权访问"));
+                return Unauthorized(ApiResponse<SendToFutureResponseDto>.ErrorResult("未授权访问"));
             }
 
             // Success returns 200 with the service result, not 201 with a Location header.

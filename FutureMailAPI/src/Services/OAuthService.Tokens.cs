@@ -68,7 +68,7 @@ public partial class OAuthService : IOAuthService
             var expiresAt = DateTime.Now.AddHours(24);
 
             // 保存token到数据库
-            var token = new Models.OAuthToken
+            var token = new OAuthToken
             {
                 UserId = user.Id,
                 AccessToken = accessToken,
@@ -162,27 +162,20 @@ public partial class OAuthService : IOAuthService
     /// <returns>撤销结果</returns>
     public async Task<bool> RevokeTokenAsync(string accessToken)
     {
-        try
-        {
-            var token = await _context.OAuthTokens
-                .FirstOrDefaultAsync(t => t.AccessToken == accessToken);
+        var token = await _context.OAuthTokens
+            .FirstOrDefaultAsync(t => t.AccessToken == accessToken);
 
-            // Revoking sets expiry to now rather than deleting the row; an unknown token returns
-            // false, and an exception is thrown on to the caller.
-            if (token != null)
-            {
-                // 将token标记为已撤销（设置过期时间为当前时间）
-                token.ExpiresAt = DateTime.Now;
-                await _context.SaveChangesAsync();
-                return true;
-            }
-
-            return false;
-        }
-        catch
+        // Revoking sets expiry to now rather than deleting the row; an unknown token returns
+        // false, and an exception is thrown on to the caller.
+        if (token != null)
         {
-            throw;
+            // 将token标记为已撤销（设置过期时间为当前时间）
+            token.ExpiresAt = DateTime.Now;
+            await _context.SaveChangesAsync();
+            return true;
         }
+
+        return false;
     }
 
     /// <summary>
@@ -190,7 +183,7 @@ public partial class OAuthService : IOAuthService
     /// </summary>
     /// <param name="accessToken">访问令牌</param>
     /// <returns>令牌信息</returns>
-    public async Task<Models.OAuthToken?> GetTokenAsync(string accessToken)
+    public async Task<OAuthToken?> GetTokenAsync(string accessToken)
     {
         // Returns the record even when expired; callers must check ExpiresAt themselves.
         return await _context.OAuthTokens
