@@ -16,7 +16,7 @@ namespace FutureMailAPI.Services
 
         /// <summary>
         /// 创建邮件（草稿或设置投递时间）
-        /// Property 28: 投递时间验证 - 确保投递时间是未来时间
+        /// 投递时间验证 - 确保投递时间是未来时间
         /// </summary>
         public async Task<ApiResponse<SentMailResponseDto>> CreateMailAsync(int userId, SentMailCreateDto createDto)
         {
@@ -92,7 +92,7 @@ namespace FutureMailAPI.Services
 
         /// <summary>
         /// 获取发送邮件列表
-        /// Property 30: 邮件查询权限验证 - 确保只能查询当前用户发送的邮件
+        /// 邮件查询权限验证 - 确保只能查询当前用户发送的邮件
         /// </summary>
         public async Task<ApiResponse<PagedResponse<SentMailResponseDto>>> GetSentMailsAsync(int userId, MailListQueryDto queryDto)
         {
@@ -171,7 +171,7 @@ namespace FutureMailAPI.Services
 
         /// <summary>
         /// 修改发送邮件
-        /// Property 35: 草稿邮件编辑权限 - 确保只能编辑草稿或待投递状态的邮件
+        /// 草稿邮件编辑权限 - 确保只能编辑草稿或待投递状态的邮件
         /// </summary>
         public async Task<ApiResponse<SentMailResponseDto>> UpdateMailAsync(int userId, int mailId, SentMailUpdateDto updateDto)
         {
@@ -215,7 +215,7 @@ namespace FutureMailAPI.Services
 
         /// <summary>
         /// 删除发送邮件
-        /// Property 33: 草稿邮件删除权限 - 确保只能删除本人发送的草稿邮件
+        /// 草稿邮件删除权限 - 确保只能删除本人发送的草稿邮件
         /// </summary>
         public async Task<ApiResponse<bool>> DeleteMailAsync(int userId, int mailId)
         {
@@ -327,7 +327,7 @@ namespace FutureMailAPI.Services
 
         /// <summary>
         /// 标记接收邮件为已读
-        /// Property 37: 邮件已读状态更新 - 确保打开接收邮件时更新IsRead和ReadAt
+        /// 邮件已读状态更新 - 确保打开接收邮件时更新IsRead和ReadAt
         /// </summary>
         public async Task<ApiResponse<bool>> MarkReceivedMailAsReadAsync(int userId, int mailId)
         {
@@ -402,7 +402,7 @@ namespace FutureMailAPI.Services
 
         /// <summary>
         /// 保存邮件到时间胶囊
-        /// Property 36: 邮件保存与数据一致性 - 确保保存后邮件状态为DRAFT且有唯一ID
+        /// 邮件保存与数据一致性 - 确保保存后邮件状态为DRAFT且有唯一ID
         /// </summary>
         public async Task<ApiResponse<SaveToCapsuleResponseDto>> SaveToCapsuleAsync(int userId, SaveToCapsuleDto saveToCapsuleDto)
         {

@@ -188,10 +188,10 @@ namespace FutureMailAPI.Services
 
         public async Task<ApiResponse<PagedResponse<TimeCapsuleResponseDto>>> GetPublicTimeCapsulesAsync(TimeCapsuleListQueryDto queryDto)
         {
-            // Public capsules are those whose mail has RecipientType 2. Any user may list them,
+            // Public capsules are those whose mail has RecipientType PUBLIC. Any user may list them,
             // not only the owner.
             var query = _context.TimeCapsules
-                .Where(tc => tc.SentMail.RecipientType == 2)
+                .Where(tc => tc.SentMail.RecipientType == (int)RecipientTypeEnum.PUBLIC)
                 .Include(tc => tc.User)
                 .Include(tc => tc.SentMail)
                 .AsQueryable();
@@ -242,7 +242,7 @@ namespace FutureMailAPI.Services
             // sender.
             var timeCapsule = await _context.TimeCapsules
                 .Include(tc => tc.SentMail)
-                .FirstOrDefaultAsync(tc => tc.Id == capsuleId && tc.SentMail.RecipientType == 2);
+                .FirstOrDefaultAsync(tc => tc.Id == capsuleId && tc.SentMail.RecipientType == (int)RecipientTypeEnum.PUBLIC);
 
             if (timeCapsule == null)
             {
